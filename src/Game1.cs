@@ -25,6 +25,8 @@ namespace Miku {
 
         public Game1() {
             graphics = new GraphicsDeviceManager(this);
+            graphics.PreferredBackBufferWidth   = 800;
+            graphics.PreferredBackBufferHeight  = 600;
             content = new ContentManager(Services);
         }
 
@@ -32,18 +34,13 @@ namespace Miku {
             base.Initialize();
         }
 
-        protected override void LoadGraphicsContent(bool loadAllContent) {
-            if (loadAllContent) {
-                // Loaded only on a full load, so a device reset that keeps content reuses the
-                // model.
-                myMiku = content.Load<Model>("mymodel");
-            }
+        protected override void LoadContent() {
+            // Loaded once before the first frame; a device reset keeps the model.
+            myMiku = content.Load<Model>("mymodel");
         }
 
-        protected override void UnloadGraphicsContent(bool unloadAllContent) {
-            if (unloadAllContent) {
-                content.Unload();
-            }
+        protected override void UnloadContent() {
+            content.Unload();
         }
 
         protected override void Update(GameTime gameTime) {
