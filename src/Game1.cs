@@ -135,7 +135,7 @@ namespace Miku {
                                 Matrix.CreateRotationX(mikuRot.X) *
                                 Matrix.CreateRotationY(mikuRot.Y) *
                                 Matrix.CreateRotationZ(mikuRot.Z) *
-                                mesh.ParentBone.Transform *
+                                transforms[mesh.ParentBone.Index] *
                                 Matrix.CreateTranslation(mikuPos)
                                 ;
                 }
