@@ -15,7 +15,7 @@ namespace Miku {
         /// Starts turned by -10 degrees about Y. Z rotation is never changed, so it stays 0.
         /// </summary>
         Vector3         mikuRot     = new Vector3(0.0f, MathHelper.ToRadians(-10.0f), 0.0f);
-        Vector3         mikuPos     = new Vector3(0.0f, 0.0f, 0.0f);
+        Vector3         mikuPos     = Vector3.Zero;
         Vector3         moverate    = Vector3.Zero;
         float           movespeed   = 0.1f;
         Vector2         movelimit   = new Vector2(2.0f, 1.5f);
